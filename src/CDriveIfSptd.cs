@@ -62,6 +62,109 @@ class CDriveIfSptd : CDriveInterface
 		}
 	}
 #endregion
+	const uint GENERIC_READ = 0x80000000;
+	const uint GENERIC_WRITE = 0x40000000;
+	const uint FILE_SHARE_READ = 1;
+	const uint FILE_SHARE_WRITE = 2;
+	const uint OPEN_EXISTING = 3;
+	const uint DRIVE_CDROM = 5;
+	const uint IOCTL_SCSI_PASS_THROUGH_DIRECT = 0x4D014;
+	const uint IOCTL_SCSI_GET_ADDRESS = 0x41018;
+
+	//
+	// OpenDrive: opens the selected drive when it is not open yet
+	//
+	unsafe private void OpenDrive()
+	{
+		string name = @"\\.\" + m_pDriveInfo.DriveLetter + ":";
+		if (m_fileHandle == null)
+		{
+			m_fileHandle = Module1.CreateFileW(name, GENERIC_READ | GENERIC_WRITE, FILE_SHARE_READ | FILE_SHARE_WRITE, null, OPEN_EXISTING, 0, null);
+		}
+		if (m_isAutoPlayDisabled && m_fileHandleForDisableAutoPlay == null)
+		{
+			m_fileHandleForDisableAutoPlay = Module1.CreateFileW(name, GENERIC_READ | GENERIC_WRITE, FILE_SHARE_READ | FILE_SHARE_WRITE, null, OPEN_EXISTING, 0, null);
+		}
+	}
+
+	//
+	// ScsiCmdExec: SCSI pass through
+	// In: cdb, cdb length, direction (0: out, 1: in, 2: no data), data length
+	//
+	unsafe public override void ScsiCmdExec(byte* cdb, byte cdblen, byte dir, UInt32 len)
+	{
+		OpenDrive();
+
+		SCSI_PASS_THROUGH_DIRECT_WITH_BUFFER sptdwb = new SCSI_PASS_THROUGH_DIRECT_WITH_BUFFER();
+		sptdwb.sptd.Length = (ushort)sizeof(SCSI_PASS_THROUGH_DIRECT);
+		sptdwb.sptd.CdbLength = cdblen;
+		sptdwb.sptd.SenseInfoLength = 24;
+		sptdwb.sptd.DataIn = dir;
+		sptdwb.sptd.DataTransferLength = len;
+		sptdwb.sptd.TimeOutValue = 60;
+		sptdwb.sptd.DataBuffer = (dir == 0) ? m_pWBuf : m_pRBuf;
+		sptdwb.sptd.SenseInfoOffset = (uint)(sptdwb.SenseBuf - (byte*)&sptdwb);
+		for (int i = 0; i < cdblen && i < 16; i++)
+		{
+			sptdwb.sptd.Cdb[i] = cdb[i];
+		}
+
+		uint returned = 0;
+		uint size = (uint)sizeof(SCSI_PASS_THROUGH_DIRECT_WITH_BUFFER);
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		int ok = Module1.DeviceIoControl(m_fileHandle, IOCTL_SCSI_PASS_THROUGH_DIRECT, &sptdwb, size, &sptdwb, size, &returned, null);
+		m_executeTime = watch.Elapsed.TotalSeconds;
+
+		if (ok != 0 && sptdwb.sptd.ScsiStatus == 0)
+		{
+			m_DriveStatus.Status = 1;
+			return;
+		}
+		m_DriveStatus.Status = 4;
+		m_DriveStatus.HostAdapterStatus = (byte)(ok != 0 ? 0 : 0x11);
+		m_DriveStatus.TargetStatus = sptdwb.sptd.ScsiStatus;
+		for (int i = 0; i < m_DriveStatus.SenseArea.Length; i++)
+		{
+			m_DriveStatus.SenseArea[i] = sptdwb.SenseBuf[i];
+		}
+	}
+
+	//
+	// ASPISearch: lists every CD drive with its name
+	// Out: index of the supported drive, -1 when no drive was found
+	//
+	unsafe public override int ASPISearch()
+	{
+		m_DriveArray.Clear();
+		List<string> hostAdapters = new List<string>();
+		GetHostAdapter(ref hostAdapters);
+
+		for (char letter = 'A'; letter <= 'Z'; letter++)
+		{
+			if (Module1.GetDriveTypeW(letter + ":\\") != DRIVE_CDROM)
+			{
+				continue;
+			}
+			m_pDriveInfo = new S_DRIVEINFO();
+			m_pDriveInfo.DriveLetter = letter;
+			OpenDrive();
+
+			SCSI_ADDRESS address = new SCSI_ADDRESS();
+			uint returned = 0;
+			Module1.DeviceIoControl(m_fileHandle, IOCTL_SCSI_GET_ADDRESS, null, 0, &address, (uint)sizeof(SCSI_ADDRESS), &returned, null);
+			m_pDriveInfo.HostID = address.PortNumber;
+			m_pDriveInfo.TargetID = address.TargetId;
+
+			byte* cdb = stackalloc byte[6];
+			cdb[0] = 0x12;
+			cdb[4] = 96;
+			ScsiCmdExec(cdb, 6, 1, 96);
+			m_pDriveInfo.strDrive = GetDriveName(ref hostAdapters);
+			m_DriveArray.Add(m_pDriveInfo);
+			ReleaseDrive();
+		}
+		return SearchPioneerDrive();
+	}
 	/// <summary>
 	/// Appends to strArray and returns its total count, including entries already present. Returns
 	/// 0 if the registry key cannot be opened.
@@ -160,4 +263,41 @@ class CDriveIfSptd : CDriveInterface
         }
 	    return str;
     }
+}
+
+// Windows SCSI pass-through structures (ntddscsi.h layout)
+[StructLayout(LayoutKind.Sequential)]
+unsafe internal struct SCSI_PASS_THROUGH_DIRECT
+{
+    public ushort Length;
+    public byte ScsiStatus;
+    public byte PathId;
+    public byte TargetId;
+    public byte Lun;
+    public byte CdbLength;
+    public byte SenseInfoLength;
+    public byte DataIn;
+    public uint DataTransferLength;
+    public uint TimeOutValue;
+    public void* DataBuffer;
+    public uint SenseInfoOffset;
+    public fixed byte Cdb[16];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+unsafe internal struct SCSI_PASS_THROUGH_DIRECT_WITH_BUFFER
+{
+    public SCSI_PASS_THROUGH_DIRECT sptd;
+    public uint Filler;
+    public fixed byte SenseBuf[32];
+}
+
+[StructLayout(LayoutKind.Sequential)]
+internal struct SCSI_ADDRESS
+{
+    public uint Length;
+    public byte PortNumber;
+    public byte PathId;
+    public byte TargetId;
+    public byte Lun;
 }

@@ -17,6 +17,7 @@ namespace PribeVex
 		private System.Windows.Forms.Label labelAboutVersion;
 		private System.Windows.Forms.Label labelAboutCopyright;
 		private System.Windows.Forms.PictureBox pictureBox1;
+		private System.Windows.Forms.LinkLabel linkLabelWebSite;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>
@@ -74,6 +75,7 @@ namespace PribeVex
          this.labelAboutVersion = new System.Windows.Forms.Label();
          this.labelAboutCopyright = new System.Windows.Forms.Label();
          this.pictureBox1 = new System.Windows.Forms.PictureBox();
+         this.linkLabelWebSite = new System.Windows.Forms.LinkLabel();
          ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).BeginInit();
          this.SuspendLayout();
          // 
@@ -105,10 +107,18 @@ namespace PribeVex
          this.pictureBox1.Name = "pictureBox1";
          this.pictureBox1.TabStop = false;
          // 
+         // linkLabelWebSite
+         // 
+         resources.ApplyResources(this.linkLabelWebSite, "linkLabelWebSite");
+         this.linkLabelWebSite.Name = "linkLabelWebSite";
+         this.linkLabelWebSite.TabStop = true;
+         this.linkLabelWebSite.Click += new System.EventHandler(this.linkLabelWebSite_Click);
+         // 
          // CAboutForm
          // 
          resources.ApplyResources(this, "$this");
          this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+         this.Controls.Add(this.linkLabelWebSite);
          this.Controls.Add(this.pictureBox1);
          this.Controls.Add(this.labelAboutVersion);
          this.Controls.Add(this.buttonOkAbout);
