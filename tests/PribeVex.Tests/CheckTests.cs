@@ -88,9 +88,12 @@ public class CheckTests
             Assert.StartsWith("Result : Level C\n", text);
             Assert.EndsWith("\n  Track 02 \t: C\n", text);
 
+            // the detection that follows the check rebuilds the list without this marker
+            tracks.Items.Add("marker");
             TestDrives.Pump(() => tracks.Items.Count == 4 && TestDrives.Find<Label>(main, "labelTips").Text == "");
             Assert.Equal(new object[] { "Track 2" }, new object[] { tracks.CheckedItems[0] });
             Assert.Single(tracks.CheckedItems);
+            Assert.Equal(new byte[] { 2 }, main.getValueTrackNumber());
             Assert.False(TestDrives.Find<CheckBox>(main, "checkBoxAllTrack").Checked);
         }
         finally

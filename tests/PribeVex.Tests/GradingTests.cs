@@ -44,7 +44,7 @@ public class GradingTests
     {
         CInspectionResult.GetInstance().Clear();
         Set(Sample(1, 100, 15, 0, 0, true));      // 15 C2 bytes with many C1: C
-        Set(Sample(1, 0, 0, 0, 0, true));         // a clean block after it keeps C
+        Set(Sample(1, 26, 0, 0, 0, true));        // a B block after it keeps C
         Set(Sample(2, 26, 0, 0, 0, true));        // more than 25 C1: B
         Set(Sample(3, 25, 0, 1141, 45, false));   // TE not valid, 25 C1: A
         Set(Sample(4, 0, 0, 1141, 45, true));     // TE rule: D

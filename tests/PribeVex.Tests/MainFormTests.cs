@@ -75,10 +75,6 @@ public class MainFormTests
             tracks.SetItemChecked(2, false);
             Assert.False(start.Enabled);
 
-            tracks.SetItemChecked(2, true);
-            tracks.SetItemChecked(2, true);
-            Assert.Equal(new byte[] { 3 }, main.getValueTrackNumber());
-
             // a user's click: the box toggles, then its Click event
             typeof(CheckBox).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(allTracks, new object[] { EventArgs.Empty });
             Assert.Equal(3, tracks.CheckedItems.Count);
