@@ -1,8 +1,8 @@
 // Stand-in for the optical drives and the discs in them. The drives are read from the file that
 // the environment variable SIMULATED_DRIVES names (none when it is unset), again whenever that
-// file changes; each command is answered from it as section 3 and 4 of the design describe:
-// INQUIRY, TEST UNIT READY, READ TOC, START STOP UNIT, PREVENT ALLOW MEDIUM REMOVAL,
-// GET CONFIGURATION, and WRITE/READ BUFFER for the vendor buffers E0 (measure) and E1 (mode).
+// file changes; each SCSI command is answered from it: INQUIRY, TEST UNIT READY, READ TOC,
+// START STOP UNIT, PREVENT ALLOW MEDIUM REMOVAL, GET CONFIGURATION, and WRITE/READ BUFFER for the
+// vendor buffers E0 (measure) and E1 (inspection mode).
 // Not a drive: the error counts are those the file gives for each zone.
 using System;
 using System.Collections.Generic;
