@@ -409,7 +409,11 @@ unsafe public partial class CDriveAccess : IDisposable
 
     public string GetDriveSerialNumber()
     {
-        this.GetConfiguration(0, 0x108);
+        // No serial number when the command fails or the reply does not begin with feature 0108.
+        if (this.GetConfiguration(0, 0x108) != E_DRIVE_STATUS.SUCCESS || *(byte*)(this.m_pRBuffer + 8) != 0x01 || *(byte*)(this.m_pRBuffer + 9) != 0x08)
+        {
+            return string.Empty;
+        }
 
         byte[] snAry = new byte[12];
 

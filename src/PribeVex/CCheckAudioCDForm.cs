@@ -123,6 +123,8 @@ namespace PribeVex
             Brush brush = new SolidBrush(color);
             g = Graphics.FromImage(pictureBoxNow);
             g.FillEllipse(brush, rectangle);
+            g.Dispose();
+            brush.Dispose();
                         
         }
 
@@ -138,7 +140,10 @@ namespace PribeVex
             }
             if (isCopyTopictureBox)
             {
+                // The frame shown until now is replaced by the new one and freed.
+                Image shownPicture = pictureBoxResult.Image;
                 pictureBoxResult.Image = pictureBoxNow;
+                shownPicture.Dispose();
             }
         }
 

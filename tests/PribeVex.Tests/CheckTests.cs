@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Globalization;
 using System.Threading;
@@ -110,6 +111,7 @@ public class CheckTests
         try
         {
             string label = null;
+            Image frame = null;
             bool resultShown = false, cancelled = false;
             TestDrives.WhileModal(() => TestDrives.Find<Button>(main, "buttonStartCDCheck").PerformClick(), form =>
             {
@@ -117,6 +119,7 @@ public class CheckTests
                 Button cancel = form is CCheckAudioCDForm ? TestDrives.Find<Button>(form, "buttonCancel") : null;
                 if (cancel != null && !cancelled && TestDrives.Find<ProgressBar>(form, "progressBarCheckAudioCd").Value > 0)
                 {
+                    frame = TestDrives.Find<PictureBox>(form, "pictureBoxResult").Image;
                     form.FormClosed += (sender, e) => label = TestDrives.Find<Label>(form, "labelTrackNo").Text;
                     form.BeginInvoke((MethodInvoker)cancel.PerformClick);
                     cancelled = true;
@@ -124,6 +127,8 @@ public class CheckTests
             });
             Assert.Equal("The check was cancelled.", label);
             Assert.False(resultShown);
+            // a frame of the map is freed once the next one replaces it
+            Assert.Throws<ArgumentException>(() => frame.Width);
         }
         finally
         {
