@@ -410,7 +410,7 @@ unsafe public partial class CDriveAccess : IDisposable
     public string GetDriveSerialNumber()
     {
         // No serial number when the command fails or the reply does not begin with feature 0108.
-        if (this.GetConfiguration(0, 0x108) != E_DRIVE_STATUS.SUCCESS || *(byte*)(this.m_pRBuffer + 8) != 0x01 || *(byte*)(this.m_pRBuffer + 9) != 0x08)
+        if (this.GetConfiguration(0, 0x108) != E_DRIVE_STATUS.SUCCESS || GetBufferDataUshort(this.m_pRBuffer + 8) != 0x0108)
         {
             return string.Empty;
         }
